@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+
+using DirectShowLib;
+using System.IO;
+using System.Configuration;
+using System.Runtime.InteropServices;
+
+namespace dvrms2mpgbatch {
+	public class Converter {
+
+		public string Ext {
+			get { return Config("MPEG Ext"); }
+		}
+
+		private FilterManager filters = new FilterManager();
+
+		public string Convert(string dvrmsFileName) {
+
+			if (!File.Exists(dvrmsFileName)) {
+				Console.WriteLine(dvrmsFileName + " not found");
+				return null;
+			}
+
+			Console.WriteLine("build graph");
+			string mpegFileName = dvrmsFileName + Ext;
+			List<object> coms = new List<object>();
+			// Every COM object taken during the build is gathered in coms so that all of them are
+			// released together after the run.
+			IGraphBuilder graph = new FilterGraph() as IGraphBuilder;
+			coms.Add(graph);
+			IBaseFilter dvrmsSrcFl;
+			graph.AddSourceFilter(dvrmsFileName, dvrmsFileName, out dvrmsSrcFl);
+			coms.Add(dvrmsSrcFl);
+			// Two separate instances of the same filter are needed, one per source stream, each
+			// added under its own name.
+			IBaseFilter demuxFl = filters.Get("Decrypt/Tag");
+			graph.AddFilter(demuxFl, "Decrypt/Tag_1");
+			coms.Add(demuxFl);
+			IBaseFilter tagFl = filters.Get("Decrypt/Tag");
+			graph.AddFilter(tagFl, "Decrypt/Tag_3");
+			coms.Add(tagFl);
+			IBaseFilter muxFl = filters.Get(Config("Muxer"));
+			graph.AddFilter(muxFl, "MPEG Muxer");
+			coms.Add(muxFl);
+			IBaseFilter writerFl = filters.Get(Config("Sink"));
+			(writerFl as IFileSinkFilter).SetFileName(mpegFileName, null);
+			graph.AddFilter(writerFl, "MPEG Writer");
+			coms.Add(writerFl);
+
+			// Source pins 1 and 3 feed the audio and video inputs of the muxer respectively; the
+			// pin names on the muxer and sink come from configuration.
+			Connect(coms, graph, dvrmsSrcFl, "DVR Out - 1", demuxFl, "In(Enc/Tag)");
+			Connect(coms, graph, dvrmsSrcFl, "DVR Out - 3", tagFl, "In(Enc/Tag)");
+			Connect(coms, graph, demuxFl, "Out", muxFl, Config("Muxer Audio In"));
+			Connect(coms, graph, tagFl, "Out", muxFl, Config("Muxer Video In"));
+			Connect(coms, graph, muxFl, Config("Muxer Out"), writerFl, Config("Sink In"));
+
+			Console.WriteLine("Converting to " + mpegFileName);
+			(graph as IMediaControl).Run();
+			EventCode eventCode;
+			(graph as IMediaEvent).WaitForCompletion(-1, out eventCode);
+			Console.WriteLine("Converted " + mpegFileName);
+
+			// Objects are released only on a normal finish; an exception thrown above skips this
+			// loop.
+			foreach (object com in coms) {
+				Marshal.ReleaseComObject(com);
+			}
+
+
+			return mpegFileName;
+		}
+
+		private string Config(string name) {
+			return ConfigurationManager.AppSettings[name];
+		}
+
+		private void Connect(List<object> coms, IGraphBuilder graph, IBaseFilter srcFilter, string outPinName, IBaseFilter destFilter, string inPinName) {
+			IPin outPin;
+			srcFilter.FindPin(outPinName, out outPin);
+			IPin inPin;
+			destFilter.FindPin(inPinName, out inPin);
+			graph.ConnectDirect(outPin, inPin, null);
+			coms.Add(outPin);
+			coms.Add(inPin);
+		}
+	}
+}

@@ -1,0 +1,92 @@
+using DirectShowLib;
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+namespace listfilters
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            ICreateDevEnum dc;
+            IFilterMapper3 icm =
+                (new FilterMapper2() as IFilterMapper3);
+            icm.GetICreateDevEnum(out dc);
+            Guid[] guidArray =
+                   new Guid[] {FilterCategory.BDACPCAFilters,
+                               FilterCategory.LegacyAmFilterCategory,
+                               FilterCategory.AudioCompressorCategory,
+                               FilterCategory.VideoCompressorCategory };
+            foreach (Guid category in guidArray)
+            {
+                dc.CreateClassEnumerator(category, out IEnumMoniker em, CDef.None);
+                // A category with no registered filters can yield a null enumerator, so it is
+                // skipped.
+                if (em == null)
+                {
+                    continue;
+                }
+                em.Reset();
+                var pNumFetched = new IntPtr();
+                IMoniker[] m = new IMoniker[1];
+                // Next returns S_OK (0) only when it filled the one requested slot; S_FALSE (1)
+                // marks the end, so any nonzero value ends the loop.
+                while (em.Next(1, m, pNumFetched) == 0)
+                {
+                    Console.WriteLine("Filter: \"" + GetFilterName(m[0]) + "\"");
+                    // A filter that fails to bind or enumerate its pins is skipped silently after
+                    // its name is printed, so one broken filter does not stop the listing.
+                    try
+                    {
+                        var baseFilter = GetFilter(m[0]);
+
+                        baseFilter.EnumPins(out IEnumPins enumPins);
+                        IPin[] pins = new IPin[1];
+
+                        while (enumPins.Next(1, pins, out int fetched) == 0)
+                        {
+                            // The pins themselves and the filter reference in info are not
+                            // released here.
+                            pins[0].QueryPinInfo(out PinInfo info);
+                            Console.WriteLine("  Pin " + info.dir + ": \"" + info.name + "\"");
+                        }
+
+                        Marshal.ReleaseComObject(enumPins);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    finally
+                    {
+                        // Runs even on failure, so each moniker is released once per iteration
+                        // before the slot is reused by the next Next call.
+                        Marshal.ReleaseComObject(m[0]);
+                    }
+                }
+                Marshal.ReleaseComObject(em);
+            }
+            Marshal.ReleaseComObject(dc);
+        }
+
+        private static IBaseFilter GetFilter(IMoniker filterMoniker)
+        {
+            Guid baseFilterGuid = typeof(IBaseFilter).GUID;
+            filterMoniker.BindToObject(null, null, ref baseFilterGuid, out object o);
+            IBaseFilter localFiler = o as IBaseFilter;
+            return localFiler;
+        }
+
+        private static string GetFilterName(IMoniker filterMoniker)
+        {
+            Guid propertyGuid = typeof(IPropertyBag).GUID;
+            filterMoniker.BindToStorage(null, null, ref propertyGuid, out object o5);
+            IPropertyBag bag = o5 as IPropertyBag;
+            // Throws if the moniker has no property bag, which the caller's catch does not cover.
+            bag.Read("FriendlyName", out object name, null);
+            string friendlyName = name as string;
+            Marshal.ReleaseComObject(o5);
+            return friendlyName;
+        }
+    }
+}
