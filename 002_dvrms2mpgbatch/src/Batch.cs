@@ -50,6 +50,8 @@ namespace dvrms2mpgbatch {
 						break;
 					}
 				}
+				if (IsRemoveMpgFile)
+					File.Delete(mpgFile);
 			} catch (Exception e) {
 				Console.WriteLine(e);
 			}
