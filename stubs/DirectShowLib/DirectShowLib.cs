@@ -1,6 +1,7 @@
 // Stand-in for the DirectShowLib interop library, which is not served here and whose Windows
 // DirectShow runtime (COM) cannot run on Linux. It declares only the types and members that the
-// programs call, in the forms they call them; FilterMapper2.cs and FilterGraph.cs implement them.
+// programs call, in the forms they call them; FilterMapper2.cs, Filter.cs and FilterGraph.cs
+// implement them.
 using System;
 using System.Runtime.InteropServices.ComTypes;
 
