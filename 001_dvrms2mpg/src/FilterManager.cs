@@ -49,8 +49,16 @@ namespace dvrms2mpg
                 IMoniker[] moniker = new IMoniker[1];
                 while (enumMoniker.Next(1, moniker, fetched) == 0)
                 {
-                    // Duplicate friendly names collapse to the last moniker seen.
-                    monikers[GetFilterName(moniker[0])] = moniker[0];
+                    // Duplicate friendly names collapse to the last moniker seen. A filter whose
+                    // name cannot be read is left out, so one broken filter does not stop the
+                    // program.
+                    try
+                    {
+                        monikers[GetFilterName(moniker[0])] = moniker[0];
+                    }
+                    catch (Exception)
+                    {
+                    }
 
                 }
 

@@ -31,8 +31,12 @@ namespace dvrms2mpgbatch {
 				System.Runtime.InteropServices.ComTypes.IMoniker[] moniker = new System.Runtime.InteropServices.ComTypes.IMoniker[1];
 				while (filterMonikerEnum.Next(1, moniker, fetchedCount) == 0) {
 					// When two filters share a friendly name, the one enumerated last wins, across
-					// all categories.
-					monikers[GetFilterName(moniker[0])] = moniker[0];
+					// all categories. A filter whose name cannot be read is left out, so one broken
+					// filter does not stop the batch.
+					try {
+						monikers[GetFilterName(moniker[0])] = moniker[0];
+					} catch (Exception) {
+					}
 				}
 				Marshal.ReleaseComObject(filterMonikerEnum);
 			}

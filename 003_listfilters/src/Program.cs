@@ -34,11 +34,12 @@ namespace listfilters
                 // marks the end, so any nonzero value ends the loop.
                 while (em.Next(1, m, pNumFetched) == 0)
                 {
-                    Console.WriteLine("Filter: \"" + GetFilterName(m[0]) + "\"");
-                    // A filter that fails to bind or enumerate its pins is skipped silently after
-                    // its name is printed, so one broken filter does not stop the listing.
+                    // A filter whose name cannot be read is skipped silently, as is one that fails
+                    // to bind or enumerate its pins once its name is printed, so one broken filter
+                    // does not stop the listing.
                     try
                     {
+                        Console.WriteLine("Filter: \"" + GetFilterName(m[0]) + "\"");
                         var baseFilter = GetFilter(m[0]);
 
                         baseFilter.EnumPins(out IEnumPins enumPins);
@@ -82,7 +83,7 @@ namespace listfilters
             Guid propertyGuid = typeof(IPropertyBag).GUID;
             filterMoniker.BindToStorage(null, null, ref propertyGuid, out object o5);
             IPropertyBag bag = o5 as IPropertyBag;
-            // Throws if the moniker has no property bag, which the caller's catch does not cover.
+            // Throws if the moniker has no property bag; the caller's catch skips that filter.
             bag.Read("FriendlyName", out object name, null);
             string friendlyName = name as string;
             Marshal.ReleaseComObject(o5);

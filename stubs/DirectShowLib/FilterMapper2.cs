@@ -2,6 +2,7 @@
 // enumerates a small fixed table of installed filters, one moniker each, by category.
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace DirectShowLib
@@ -9,10 +10,11 @@ namespace DirectShowLib
     public class FilterMapper2 : IFilterMapper3, ICreateDevEnum
     {
         // Category, friendly name, input pins, output pins. A filter with no output pin is a file
-        // writer.
+        // writer; one with no name is a broken registration whose moniker has no property bag.
         static readonly (Guid Category, string Name, string[] Inputs, string[] Outputs)[] Installed =
         {
             (FilterCategory.BDACPCAFilters, "Decrypt/Tag", new[] { "In(Enc/Tag)" }, new[] { "Out" }),
+            (FilterCategory.LegacyAmFilterCategory, null, new[] { "In" }, new[] { "Out" }),
             (FilterCategory.LegacyAmFilterCategory, "MPEG Muxer", new[] { "Audio In", "Video In" }, new[] { "Out" }),
             (FilterCategory.LegacyAmFilterCategory, "File Writer", new[] { "In" }, new string[0]),
             (FilterCategory.AudioCompressorCategory, "Audio Encoder", new[] { "In" }, new[] { "Out" }),
@@ -78,8 +80,11 @@ namespace DirectShowLib
                 ppvResult = outputs.Length == 0 ? new FileWriter(inputs) : new Filter(inputs, outputs);
             }
 
+            // Fails as COM interop does, with an exception for the failure HRESULT.
             public void BindToStorage(IBindCtx pbc, IMoniker pmkToLeft, ref Guid riid, out object ppvObj)
             {
+                if (name == null)
+                    throw new COMException("no property bag", unchecked((int)0x80070002));
                 ppvObj = new PropertyBag(name);
             }
 
