@@ -65,7 +65,11 @@ namespace dvrms2mpg
             EventCode eventCode;
             (graph as IMediaEvent).WaitForCompletion(-1, out eventCode);
 
-
+            if (eventCode != EventCode.Complete)
+            {
+                Console.WriteLine("Failed to convert " + outFileName + ": " + eventCode);
+                return null;
+            }
             Console.WriteLine("Converted " + outFileName);
             return outFileName;
 

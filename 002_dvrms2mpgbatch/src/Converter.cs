@@ -27,45 +27,51 @@ namespace dvrms2mpgbatch {
 			List<object> coms = new List<object>();
 			// Every COM object taken during the build is gathered in coms so that all of them are
 			// released together after the run.
-			IGraphBuilder graph = new FilterGraph() as IGraphBuilder;
-			coms.Add(graph);
-			IBaseFilter dvrmsSrcFl;
-			graph.AddSourceFilter(dvrmsFileName, dvrmsFileName, out dvrmsSrcFl);
-			coms.Add(dvrmsSrcFl);
-			// Two separate instances of the same filter are needed, one per source stream, each
-			// added under its own name.
-			IBaseFilter demuxFl = filters.Get("Decrypt/Tag");
-			graph.AddFilter(demuxFl, "Decrypt/Tag_1");
-			coms.Add(demuxFl);
-			IBaseFilter tagFl = filters.Get("Decrypt/Tag");
-			graph.AddFilter(tagFl, "Decrypt/Tag_3");
-			coms.Add(tagFl);
-			IBaseFilter muxFl = filters.Get(Config("Muxer"));
-			graph.AddFilter(muxFl, "MPEG Muxer");
-			coms.Add(muxFl);
-			IBaseFilter writerFl = filters.Get(Config("Sink"));
-			(writerFl as IFileSinkFilter).SetFileName(mpegFileName, null);
-			graph.AddFilter(writerFl, "MPEG Writer");
-			coms.Add(writerFl);
+			try {
+				IGraphBuilder graph = new FilterGraph() as IGraphBuilder;
+				coms.Add(graph);
+				IBaseFilter dvrmsSrcFl;
+				graph.AddSourceFilter(dvrmsFileName, dvrmsFileName, out dvrmsSrcFl);
+				coms.Add(dvrmsSrcFl);
+				// Two separate instances of the same filter are needed, one per source stream, each
+				// added under its own name.
+				IBaseFilter demuxFl = filters.Get("Decrypt/Tag");
+				graph.AddFilter(demuxFl, "Decrypt/Tag_1");
+				coms.Add(demuxFl);
+				IBaseFilter tagFl = filters.Get("Decrypt/Tag");
+				graph.AddFilter(tagFl, "Decrypt/Tag_3");
+				coms.Add(tagFl);
+				IBaseFilter muxFl = filters.Get(Config("Muxer"));
+				graph.AddFilter(muxFl, "MPEG Muxer");
+				coms.Add(muxFl);
+				IBaseFilter writerFl = filters.Get(Config("Sink"));
+				(writerFl as IFileSinkFilter).SetFileName(mpegFileName, null);
+				graph.AddFilter(writerFl, "MPEG Writer");
+				coms.Add(writerFl);
 
-			// Source pins 1 and 3 feed the audio and video inputs of the muxer respectively; the
-			// pin names on the muxer and sink come from configuration.
-			Connect(coms, graph, dvrmsSrcFl, "DVR Out - 1", demuxFl, "In(Enc/Tag)");
-			Connect(coms, graph, dvrmsSrcFl, "DVR Out - 3", tagFl, "In(Enc/Tag)");
-			Connect(coms, graph, demuxFl, "Out", muxFl, Config("Muxer Audio In"));
-			Connect(coms, graph, tagFl, "Out", muxFl, Config("Muxer Video In"));
-			Connect(coms, graph, muxFl, Config("Muxer Out"), writerFl, Config("Sink In"));
+				// Source pins 1 and 3 feed the audio and video inputs of the muxer respectively; the
+				// pin names on the muxer and sink come from configuration.
+				Connect(coms, graph, dvrmsSrcFl, "DVR Out - 1", demuxFl, "In(Enc/Tag)");
+				Connect(coms, graph, dvrmsSrcFl, "DVR Out - 3", tagFl, "In(Enc/Tag)");
+				Connect(coms, graph, demuxFl, "Out", muxFl, Config("Muxer Audio In"));
+				Connect(coms, graph, tagFl, "Out", muxFl, Config("Muxer Video In"));
+				Connect(coms, graph, muxFl, Config("Muxer Out"), writerFl, Config("Sink In"));
 
-			Console.WriteLine("Converting to " + mpegFileName);
-			(graph as IMediaControl).Run();
-			EventCode eventCode;
-			(graph as IMediaEvent).WaitForCompletion(-1, out eventCode);
-			Console.WriteLine("Converted " + mpegFileName);
-
-			// Objects are released only on a normal finish; an exception thrown above skips this
-			// loop.
-			foreach (object com in coms) {
-				Marshal.ReleaseComObject(com);
+				Console.WriteLine("Converting to " + mpegFileName);
+				(graph as IMediaControl).Run();
+				EventCode eventCode;
+				(graph as IMediaEvent).WaitForCompletion(-1, out eventCode);
+				if (eventCode != EventCode.Complete) {
+					Console.WriteLine("Failed to convert " + mpegFileName + ": " + eventCode);
+					return null;
+				}
+				Console.WriteLine("Converted " + mpegFileName);
+			} finally {
+				// Objects are released on a normal finish, a failed run and an exception thrown
+				// above alike.
+				foreach (object com in coms) {
+					Marshal.ReleaseComObject(com);
+				}
 			}
 
 

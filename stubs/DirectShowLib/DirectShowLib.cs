@@ -28,7 +28,8 @@ namespace DirectShowLib
 
     public enum EventCode
     {
-        Complete = 1
+        Complete = 1,
+        ErrorAbort = 3
     }
 
     public struct PinInfo

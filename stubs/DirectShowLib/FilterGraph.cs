@@ -1,6 +1,8 @@
 // Stand-in for DirectShow's filter graph manager: it connects pins directly and, on Run, streams
 // each source file through the connected filters to the file writers before it returns.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace DirectShowLib
@@ -34,20 +36,31 @@ namespace DirectShowLib
             return 0;
         }
 
-        // Each file writer starts an empty file, then every source sends its whole file.
+        EventCode result;
+
+        // Each file writer starts an empty file, then every source sends its whole file. A file
+        // that cannot be read or written aborts the stream with an error event, as in DirectShow.
         public int Run()
         {
-            foreach (FileWriter writer in filters.OfType<FileWriter>())
-                writer.Create();
-            foreach (SourceFilter source in filters.OfType<SourceFilter>())
-                source.Send();
+            result = EventCode.Complete;
+            try
+            {
+                foreach (FileWriter writer in filters.OfType<FileWriter>())
+                    writer.Create();
+                foreach (SourceFilter source in filters.OfType<SourceFilter>())
+                    source.Send();
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                result = EventCode.ErrorAbort;
+            }
             return 0;
         }
 
-        // Run has streamed everything already, so the graph is complete.
+        // Run has streamed everything already, so the graph has its final event.
         public int WaitForCompletion(int timeout, out EventCode eventCode)
         {
-            eventCode = EventCode.Complete;
+            eventCode = result;
             return 0;
         }
     }

@@ -63,11 +63,15 @@ namespace ProgramsTests
             string dir = NewDir();
             string a = MakeFile(dir, "a.dvr-ms", 1000), b = MakeFile(dir, "b.dvr-ms", 300);
             string missing = Path.Combine(dir, "missing.dvr-ms");
-            string output = Run("001_dvrms2mpg", new string[0], a, missing, b);
+            // A folder in the output's place makes the graph end with an error event.
+            string c = MakeFile(dir, "c.dvr-ms", 100);
+            Directory.CreateDirectory(c + ".mpg");
+            string output = Run("001_dvrms2mpg", new string[0], a, missing, c, b);
 
             Assert.Contains(missing + " not found", output);
             Assert.Equal(2000, new FileInfo(a + ".mpg").Length);
             Assert.Equal(600, new FileInfo(b + ".mpg").Length);
+            Assert.DoesNotContain("Converted " + c, output);
         }
 
         [Fact]
@@ -94,15 +98,19 @@ namespace ProgramsTests
         {
             string dir = NewDir();
             string a = MakeFile(dir, "a.dvr-ms", 100);
+            // b's conversion fails on the folder in its output's place, so no command runs on it.
+            string b = MakeFile(dir, "b.dvr-ms", 100);
+            Directory.CreateDirectory(b + ".mpg");
             // Command 1 copies what command 0 made; command 3 comes after the empty command 2.
-            Run("002_dvrms2mpgbatch", new[]
+            string output = Run("002_dvrms2mpgbatch", new[]
             {
                 "Run Commands?=true", "Remove MPEG File?=true",
                 "Command 0=cp", "Args Pattern 0=\"{1}\" \"{0}.0\"",
                 "Command 1=cp", "Args Pattern 1=\"{0}.0\" \"{0}.1\"",
                 "Command 2=", "Command 3=cp", "Args Pattern 3=\"{0}\" \"{0}.3\"",
-            }, a);
+            }, dir);
 
+            Assert.DoesNotContain("cp \"" + b, output);
             Assert.Equal(200, new FileInfo(a + ".1").Length);
             Assert.False(File.Exists(a + ".3"));
             Assert.False(File.Exists(a + ".mpg"));
@@ -111,6 +119,7 @@ namespace ProgramsTests
         [Fact]
         public void ListfiltersPrintsTheFiltersOfTheFourCategoriesWithTheirPins()
         {
+            // The stand-in's broken registration, without a property bag, comes before "MPEG Muxer".
             string output = Run("003_listfilters", new string[0]);
 
             Assert.Contains("Filter: \"Decrypt/Tag\"\n  Pin Input: \"In(Enc/Tag)\"\n  Pin Output: \"Out\"\n", output);
