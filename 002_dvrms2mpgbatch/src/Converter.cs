@@ -83,11 +83,12 @@ namespace dvrms2mpgbatch {
 		}
 
 		private void Connect(List<object> coms, IGraphBuilder graph, IBaseFilter srcFilter, string outPinName, IBaseFilter destFilter, string inPinName) {
+			// A missing pin or a failed connection throws, so the file is not converted.
 			IPin outPin;
-			srcFilter.FindPin(outPinName, out outPin);
+			DsError.ThrowExceptionForHR(srcFilter.FindPin(outPinName, out outPin));
 			IPin inPin;
-			destFilter.FindPin(inPinName, out inPin);
-			graph.ConnectDirect(outPin, inPin, null);
+			DsError.ThrowExceptionForHR(destFilter.FindPin(inPinName, out inPin));
+			DsError.ThrowExceptionForHR(graph.ConnectDirect(outPin, inPin, null));
 			coms.Add(outPin);
 			coms.Add(inPin);
 		}

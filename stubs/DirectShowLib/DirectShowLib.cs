@@ -38,6 +38,15 @@ namespace DirectShowLib
         public string name;
     }
 
+    public static class DsError
+    {
+        // Throws the exception that matches a failure HRESULT; success codes pass.
+        public static void ThrowExceptionForHR(int hr)
+        {
+            System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(hr);
+        }
+    }
+
     public interface IFilterMapper3
     {
         int GetICreateDevEnum(out ICreateDevEnum devEnum);

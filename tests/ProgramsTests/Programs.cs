@@ -72,6 +72,11 @@ namespace ProgramsTests
             Assert.Equal(2000, new FileInfo(a + ".mpg").Length);
             Assert.Equal(600, new FileInfo(b + ".mpg").Length);
             Assert.DoesNotContain("Converted " + c, output);
+
+            // A pin name that the muxer lacks stops the conversion before the output is touched.
+            output = Run("001_dvrms2mpg", new[] { "Muxer Out=Output" }, a);
+            Assert.DoesNotContain("Converted", output);
+            Assert.Equal(2000, new FileInfo(a + ".mpg").Length);
         }
 
         [Fact]
@@ -87,6 +92,10 @@ namespace ProgramsTests
             Assert.Contains("Path " + missing + " is not found", output);
             Assert.Equal("old", File.ReadAllText(a + ".mpg"));
             Assert.False(File.Exists(Path.Combine(dir, "b.txt.mpg")));
+
+            output = Run("002_dvrms2mpgbatch", new[] { "Overwrite?=true", "Sink In=Input" }, dir);
+            Assert.DoesNotContain("Converted", output);
+            Assert.Equal("old", File.ReadAllText(a + ".mpg"));
 
             Run("002_dvrms2mpgbatch", new[] { "Overwrite?=true" }, dir);
             Assert.Equal(200, new FileInfo(a + ".mpg").Length);
