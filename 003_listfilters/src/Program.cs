@@ -47,13 +47,16 @@ namespace listfilters
 
                         while (enumPins.Next(1, pins, out int fetched) == 0)
                         {
-                            // The pins themselves and the filter reference in info are not
-                            // released here.
+                            // Each pin and the filter reference in its info are released once
+                            // printed.
                             pins[0].QueryPinInfo(out PinInfo info);
                             Console.WriteLine("  Pin " + info.dir + ": \"" + info.name + "\"");
+                            Marshal.ReleaseComObject(info.filter);
+                            Marshal.ReleaseComObject(pins[0]);
                         }
 
                         Marshal.ReleaseComObject(enumPins);
+                        Marshal.ReleaseComObject(baseFilter);
                     }
                     catch (Exception)
                     {

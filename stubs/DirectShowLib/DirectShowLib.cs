@@ -34,6 +34,7 @@ namespace DirectShowLib
 
     public struct PinInfo
     {
+        public IBaseFilter filter;
         public PinDirection dir;
         public string name;
     }

@@ -106,7 +106,7 @@ namespace DirectShowLib
 
         public int QueryPinInfo(out PinInfo info)
         {
-            info = new PinInfo { dir = Direction, name = Name };
+            info = new PinInfo { filter = Filter, dir = Direction, name = Name };
             return 0;
         }
     }
