@@ -35,12 +35,12 @@ namespace dvrms2mpgbatch {
 				coms.Add(dvrmsSrcFl);
 				// Two separate instances of the same filter are needed, one per source stream, each
 				// added under its own name.
-				IBaseFilter demuxFl = filters.Get("Decrypt/Tag");
-				graph.AddFilter(demuxFl, "Decrypt/Tag_1");
-				coms.Add(demuxFl);
-				IBaseFilter tagFl = filters.Get("Decrypt/Tag");
-				graph.AddFilter(tagFl, "Decrypt/Tag_3");
-				coms.Add(tagFl);
+				IBaseFilter decrypt1Fl = filters.Get("Decrypt/Tag");
+				graph.AddFilter(decrypt1Fl, "Decrypt/Tag_1");
+				coms.Add(decrypt1Fl);
+				IBaseFilter decrypt3Fl = filters.Get("Decrypt/Tag");
+				graph.AddFilter(decrypt3Fl, "Decrypt/Tag_3");
+				coms.Add(decrypt3Fl);
 				IBaseFilter muxFl = filters.Get(Config("Muxer"));
 				graph.AddFilter(muxFl, "MPEG Muxer");
 				coms.Add(muxFl);
@@ -51,10 +51,10 @@ namespace dvrms2mpgbatch {
 
 				// Source pins 1 and 3 feed the audio and video inputs of the muxer respectively; the
 				// pin names on the muxer and sink come from configuration.
-				Connect(coms, graph, dvrmsSrcFl, "DVR Out - 1", demuxFl, "In(Enc/Tag)");
-				Connect(coms, graph, dvrmsSrcFl, "DVR Out - 3", tagFl, "In(Enc/Tag)");
-				Connect(coms, graph, demuxFl, "Out", muxFl, Config("Muxer Audio In"));
-				Connect(coms, graph, tagFl, "Out", muxFl, Config("Muxer Video In"));
+				Connect(coms, graph, dvrmsSrcFl, "DVR Out - 1", decrypt1Fl, "In(Enc/Tag)");
+				Connect(coms, graph, dvrmsSrcFl, "DVR Out - 3", decrypt3Fl, "In(Enc/Tag)");
+				Connect(coms, graph, decrypt1Fl, "Out", muxFl, Config("Muxer Audio In"));
+				Connect(coms, graph, decrypt3Fl, "Out", muxFl, Config("Muxer Video In"));
 				Connect(coms, graph, muxFl, Config("Muxer Out"), writerFl, Config("Sink In"));
 
 				Console.WriteLine("Converting to " + mpegFileName);
