@@ -21,8 +21,7 @@ namespace dvrms2mpgbatch {
 				FilterCategory.AudioCompressorCategory,
 				FilterCategory.VideoCompressorCategory
 			};
-			foreach (Guid catalog in categories) {
-				Guid category = catalog;
+			foreach (Guid category in categories) {
 				System.Runtime.InteropServices.ComTypes.IEnumMoniker filterMonikerEnum;
 
 				enumDev.CreateClassEnumerator(category, out filterMonikerEnum, 0);
@@ -62,15 +61,15 @@ namespace dvrms2mpgbatch {
 		/// the lookup table.
 		/// </summary>
 		private string GetFilterName(System.Runtime.InteropServices.ComTypes.IMoniker filterMoniker) {
-			object objBagFl;
+			object objBag;
 
 			Guid guidBag = typeof(IPropertyBag).GUID;
-			filterMoniker.BindToStorage(null, null, ref guidBag, out objBagFl);
-			IPropertyBag pbag = objBagFl as IPropertyBag;
+			filterMoniker.BindToStorage(null, null, ref guidBag, out objBag);
+			IPropertyBag pbag = objBag as IPropertyBag;
 			object dispName;
 			pbag.Read("FriendlyName", out dispName, null);
 			string name = dispName as string;
-			Marshal.ReleaseComObject(objBagFl);
+			Marshal.ReleaseComObject(objBag);
 			return name;
 		}
 		private IBaseFilter GetFilter(System.Runtime.InteropServices.ComTypes.IMoniker filterMoniker) {
