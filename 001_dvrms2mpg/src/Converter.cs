@@ -1,6 +1,7 @@
 using System;
 using DirectShowLib;
 using System.IO;
+using System.Threading;
 using System.Configuration;
 
 namespace dvrms2mpg
@@ -63,7 +64,7 @@ namespace dvrms2mpg
 
             // An infinite timeout blocks until the graph reports completion or an error.
             EventCode eventCode;
-            (graph as IMediaEvent).WaitForCompletion(-1, out eventCode);
+            (graph as IMediaEvent).WaitForCompletion(Timeout.Infinite, out eventCode);
 
             if (eventCode != EventCode.Complete)
             {

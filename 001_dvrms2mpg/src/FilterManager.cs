@@ -38,7 +38,7 @@ namespace dvrms2mpg
             {
 
                 IEnumMoniker enumMoniker;
-                devEnum.CreateClassEnumerator(filterCategory, out enumMoniker, 0);
+                devEnum.CreateClassEnumerator(filterCategory, out enumMoniker, CDef.None);
 
                 // Next copies one moniker per call and returns zero (S_OK) while it still yields
                 // one, so the loop ends when the category is exhausted.

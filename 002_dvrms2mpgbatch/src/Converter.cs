@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using DirectShowLib;
 using System.IO;
+using System.Threading;
 using System.Configuration;
 using System.Runtime.InteropServices;
 
@@ -60,7 +61,7 @@ namespace dvrms2mpgbatch {
 				Console.WriteLine("Converting to " + mpegFileName);
 				(graph as IMediaControl).Run();
 				EventCode eventCode;
-				(graph as IMediaEvent).WaitForCompletion(-1, out eventCode);
+				(graph as IMediaEvent).WaitForCompletion(Timeout.Infinite, out eventCode);
 				if (eventCode != EventCode.Complete) {
 					Console.WriteLine("Failed to convert " + mpegFileName + ": " + eventCode);
 					return null;

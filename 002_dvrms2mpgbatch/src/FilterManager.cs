@@ -24,9 +24,9 @@ namespace dvrms2mpgbatch {
 			foreach (Guid category in categories) {
 				System.Runtime.InteropServices.ComTypes.IEnumMoniker filterMonikerEnum;
 
-				enumDev.CreateClassEnumerator(category, out filterMonikerEnum, 0);
+				enumDev.CreateClassEnumerator(category, out filterMonikerEnum, CDef.None);
 				filterMonikerEnum.Reset();
-				IntPtr fetchedCount = new IntPtr(0);
+				IntPtr fetchedCount = IntPtr.Zero;
 				System.Runtime.InteropServices.ComTypes.IMoniker[] moniker = new System.Runtime.InteropServices.ComTypes.IMoniker[1];
 				while (filterMonikerEnum.Next(1, moniker, fetchedCount) == 0) {
 					// When two filters share a friendly name, the one enumerated last wins, across
