@@ -9,10 +9,10 @@ namespace listfilters
     {
         static void Main(string[] args)
         {
-            ICreateDevEnum dc;
-            IFilterMapper3 icm =
+            ICreateDevEnum devEnum;
+            IFilterMapper3 mapper =
                 (new FilterMapper2() as IFilterMapper3);
-            icm.GetICreateDevEnum(out dc);
+            mapper.GetICreateDevEnum(out devEnum);
             Guid[] guidArray =
                    new Guid[] {FilterCategory.BDACPCAFilters,
                                FilterCategory.LegacyAmFilterCategory,
@@ -20,7 +20,7 @@ namespace listfilters
                                FilterCategory.VideoCompressorCategory };
             foreach (Guid category in guidArray)
             {
-                dc.CreateClassEnumerator(category, out IEnumMoniker em, CDef.None);
+                devEnum.CreateClassEnumerator(category, out IEnumMoniker em, CDef.None);
                 // A category with no registered filters can yield a null enumerator, so it is
                 // skipped.
                 if (em == null)
@@ -70,26 +70,26 @@ namespace listfilters
                 }
                 Marshal.ReleaseComObject(em);
             }
-            Marshal.ReleaseComObject(dc);
+            Marshal.ReleaseComObject(devEnum);
         }
 
         private static IBaseFilter GetFilter(IMoniker filterMoniker)
         {
             Guid baseFilterGuid = typeof(IBaseFilter).GUID;
             filterMoniker.BindToObject(null, null, ref baseFilterGuid, out object o);
-            IBaseFilter localFiler = o as IBaseFilter;
-            return localFiler;
+            IBaseFilter filter = o as IBaseFilter;
+            return filter;
         }
 
         private static string GetFilterName(IMoniker filterMoniker)
         {
             Guid propertyGuid = typeof(IPropertyBag).GUID;
-            filterMoniker.BindToStorage(null, null, ref propertyGuid, out object o5);
-            IPropertyBag bag = o5 as IPropertyBag;
+            filterMoniker.BindToStorage(null, null, ref propertyGuid, out object o);
+            IPropertyBag bag = o as IPropertyBag;
             // Throws if the moniker has no property bag; the caller's catch skips that filter.
             bag.Read("FriendlyName", out object name, null);
             string friendlyName = name as string;
-            Marshal.ReleaseComObject(o5);
+            Marshal.ReleaseComObject(o);
             return friendlyName;
         }
     }
