@@ -16,8 +16,8 @@ namespace dvrms2mpgbatch {
 			}
 			Console.WriteLine();
 			Batch batch = new Batch();
-			foreach (string file in args) {
-				batch.Run(file);
+			foreach (string pathName in args) {
+				batch.Run(pathName);
 			}
 		}
 	}
